@@ -14,6 +14,21 @@ namespace Eclr.Pcos
 	}
 
 	/// <summary>
+	/// The SysMem2 block of the M1 area, right after M1_1's 16 bytes. It lies in unmanaged memory,
+	/// so its address stays put and a host can write the limits there before Resource.Init.
+	/// </summary>
+	[AT_M1(16, 64)]
+	unsafe static public class M1_2
+	{
+		static SysMem2* m1_2 = (SysMem2*)NativeMemory.AllocZeroed((nuint)sizeof(SysMem2));
+
+		static public void* GetMemPtr()
+		{
+			return m1_2;
+		}
+	}
+
+	/// <summary>
 	/// Places m2_1 in the M2 area at offset 0 with 4 bytes, the size declared by Sys2Mem2.
 	/// </summary>
 	[AT_M2(0, 4)]

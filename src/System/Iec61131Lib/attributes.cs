@@ -39,4 +39,37 @@ namespace System.Iec61131Lib
 		public string IecType { get { return m_sIecType; } }
 	}
 
+	/// <summary>
+	/// Places the static field of the class it marks in located memory area M1, at the given byte
+	/// offset and size.
+	/// </summary>
+	[Eclr.Skip]
+	[AttributeUsage(AttributeTargets.Class)]
+	public class AT_M1 : System.Attribute
+	{
+		int m_iOffset;
+		int m_iSize;
+
+		public AT_M1(int iOffset, int iSize) { m_iOffset = iOffset; m_iSize = iSize; }
+		public LocationPrefix Area { get { return LocationPrefix.M1; } }
+		public int Offset { get { return m_iOffset; } }
+		public int Size { get { return m_iSize; } }
+	}
+
+	/// <summary>
+	/// Places the static field of the class it marks in located memory area M2, at the given byte
+	/// offset and size.
+	/// </summary>
+	[Eclr.Skip]
+	[AttributeUsage(AttributeTargets.Class)]
+	public class AT_M2 : System.Attribute
+	{
+		int m_iOffset;
+		int m_iSize;
+
+		public AT_M2(int iOffset, int iSize) { m_iOffset = iOffset; m_iSize = iSize; }
+		public LocationPrefix Area { get { return LocationPrefix.M2; } }
+		public int Offset { get { return m_iOffset; } }
+		public int Size { get { return m_iSize; } }
+	}
 }
