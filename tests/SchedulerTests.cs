@@ -57,9 +57,10 @@ namespace Tests
 				(Resource.MinFreeTick, Resource.MinLdTm, Resource.MaxLoadTm, Resource.Tm2MaxLoadCalc, Resource.SchedPeriod));
 			Assert.Equal((50u, 20u, 30u), (Resource.fullCycFakt, Resource.usedFakt, Resource.nextFreeCycFakt));
 
-			*Limits = new SysMem2 { MinFrTm = 0, MinLdTm = 200000, MaxLdTm = 600000, LdCalcTm = 500000 };
+			*Limits = new SysMem2 { MinFrTm = 4000, MinLdTm = 300000, MaxLdTm = 800000, LdCalcTm = 0 };
 			Resource.Init(4);
-			Assert.Equal((4000u, 300000u, 800000u, 1000000u), (Resource.MinFreeTick, Resource.MinLdTm, Resource.MaxLoadTm, Resource.Tm2MaxLoadCalc));
+			Assert.Equal(1000000u, Limits->LdCalcTm);
+			Assert.Equal(1000000u, Resource.Tm2MaxLoadCalc);
 			Assert.Equal((100u, 30u, 70u), (Resource.fullCycFakt, Resource.usedFakt, Resource.nextFreeCycFakt));
 		}
 

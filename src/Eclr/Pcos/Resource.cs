@@ -50,7 +50,7 @@ namespace Eclr.Pcos
 			{
 				// If any limit is still zero, all four are set to defaults: 4 ms free tick, 0.3 s
 				// minimum load, 0.8 s maximum load and a 1 s load window.
-				if (s2_addr->MinFrTm == 0 || s2_addr->MinLdTm == 0 || s2_addr->MaxLdTm == 0)
+				if (s2_addr->MinFrTm == 0 || s2_addr->MinLdTm == 0 || s2_addr->MaxLdTm == 0 || s2_addr->LdCalcTm == 0)
 				{
 					s2_addr->MinFrTm = 4000; // 4ms Min Free Tick time
 					s2_addr->MinLdTm = 300000; // in micro seconds
