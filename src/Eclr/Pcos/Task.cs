@@ -57,7 +57,7 @@ namespace Eclr.Pcos
 				Are = new AutoResetEvent(false);
 
 				Thread = new Thread(taskBody);
-				Thread.Priority = (ThreadPriority)(int)Prio;
+				Thread.Priority = (ThreadPriority)Prio;
 			}
 
 			if (pTinfo != null)

@@ -20,7 +20,7 @@ namespace System.Iec61131Lib
 		public void Init(string s)
 		{
 			byte* chars = GetIecString();
-			int len = Math.Min(s.Length, (int)maximumLength);
+			int len = Math.Min(s.Length, maximumLength);
 			for (int i = 0; i < len; i++)
 			{
 				chars[i] = (byte)s[i];
