@@ -224,11 +224,11 @@ namespace Eclr.Pcos
 			haltRequested = true;
 		}
 
-		public unsafe void SetWatchdog(uint wdTimeMicoSeconds)
+		public unsafe void SetWatchdog(uint wdTimeMicroSeconds)
 		{
 			// Zero keeps the current watchdog and only restarts the countdown.
-			if(wdTimeMicoSeconds != 0)
-				Watchdog = wdTimeMicoSeconds;
+			if(wdTimeMicroSeconds != 0)
+				Watchdog = wdTimeMicroSeconds;
 
 			watchdogRemain = (int)Watchdog;
 			
@@ -239,9 +239,9 @@ namespace Eclr.Pcos
 			}
 		}
 
-		public unsafe void SetTaskPeriod(uint tPeriodMicoSeconds)
+		public unsafe void SetTaskPeriod(uint tPeriodMicroSeconds)
 		{
-			Period = tPeriodMicoSeconds;
+			Period = tPeriodMicroSeconds;
 
 			if (pTinfo != null)
 			{
